@@ -555,14 +555,16 @@ namespace AppServerClient
 
         #region IAppServerProxy Members
         /// <summary>
-        /// Each call builds a new channel and replaces the current one. The values are stored first
-        /// so that reconnects reuse the same endpoint.
+        /// Each call aborts the current channel, which ends its server session, and builds a new one.
+        /// The values are stored first so that reconnects reuse the same endpoint.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)(com)).Abort();
             KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService> _sefvice = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA,valueB);
             com = _sefvice.Channel;
         } 

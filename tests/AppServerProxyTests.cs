@@ -127,12 +127,15 @@ namespace AppServerClient.Tests
         }
 
         [Fact]
-        public void DisposeEndsTheSession()
+        public void DisposeOrANewChannelEndsTheSession()
         {
             Connect("luis").Dispose();
-            for (int i = 0; i < 50 && !output.ToString().Contains("Session ended luis"); i++)
+            // Set_Appserver again, as a reconnect does, ends the session of the channel it replaces.
+            Connect("marta").Set_Appserver("localhost", port.ToString());
+            for (int i = 0; i < 50 && !(output.ToString().Contains("Session ended luis") && output.ToString().Contains("Session ended marta")); i++)
                 System.Threading.Thread.Sleep(100);
             Assert.Contains("Session ended luis", output.ToString());
+            Assert.Contains("Session ended marta", output.ToString());
         }
 
         [Fact]

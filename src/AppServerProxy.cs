@@ -565,8 +565,7 @@ namespace AppServerClient
 
             if (com != null)
                 ((System.ServiceModel.IClientChannel)(com)).Abort();
-            KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService> _sefvice = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA,valueB);
-            com = _sefvice.Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA,valueB).Channel;
         } 
         #endregion
 

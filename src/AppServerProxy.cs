@@ -439,8 +439,7 @@ namespace AppServerClient
             try
             {
                 Object[] pDataIn = (Object[])pDataIN;
-                int retorno = com.GenerarRMT(pDataIn);
-                return retorno;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException serverex)
             {
